@@ -1988,7 +1988,7 @@ public class Game : MonoBehaviour
       if (regulatorIndex > 0 && m_breathPcg.Range32(0, 1000) >= reg.reliability)
       {
         regulatorIndex = 0;
-        reg.flags &= ~ItemFlags.IsInUse;
+        reg.flags &= ~ItemFlags.IsEquipped;
         reg = inventory[0];
         StartCoroutine(AnimateFeedback(Feedback.NeedAir, pTrans.position));
       }
