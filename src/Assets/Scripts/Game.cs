@@ -2505,6 +2505,7 @@ public class Game : MonoBehaviour
       {
         selectedLight = dRingIndexes[dIdx];
         UpdateLight();
+        break;
       }
     }
   }
@@ -2562,6 +2563,7 @@ public class Game : MonoBehaviour
       if (inventory[tankIndexes[tIdx]].gasVolume > 0.0f)
       {
         selectedTank = tankIndexes[tIdx];
+        break;
       }
     }
   }
