@@ -38,20 +38,18 @@ public class Terminal
         return Screen();
     }
 
-    // One command: the keys held by the last one come up on its first frame, then it acts,
-    // then frames run until no coroutine is running.
+    // One command: the keys held by the last one come up on its first frame, which also starts
+    // the behaviours enabled since, as a frame would before a player could act. Then it acts,
+    // and frames run until no coroutine is running.
     public string Execute(string command)
     {
         m_feedback.Clear();
-        if (m_heldKeys.Count > 0)
+        foreach (var key in m_heldKeys)
         {
-            foreach (var key in m_heldKeys)
-            {
-                Input.SetKey(key, false);
-            }
-            m_heldKeys.Clear();
-            Frame();
+            Input.SetKey(key, false);
         }
+        m_heldKeys.Clear();
+        Frame();
         string said = Act(command.Trim());
         RunFrames();
         return said == null ? Screen() : said + "\n" + Screen();
