@@ -2412,7 +2412,7 @@ public class Game : MonoBehaviour
       copyIdx = 0;
     }
     inventory[deletedIdx].Copy(inventory[copyIdx]);
-    inventory[deletedIdx].inventoryIndex = copyIdx;
+    inventory[deletedIdx].inventoryIndex = deletedIdx;
     --numInventory;
     int replaceIdx = deletedIdx;
     if (replaceIdx == lastIdx)
