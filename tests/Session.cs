@@ -58,6 +58,13 @@ public sealed class Session : IDisposable
         throw new InvalidOperationException("No control " + label + " in:\n" + screen);
     }
 
+    // The screen's line that begins with start, without the controls' numbers.
+    public string Line(string start)
+    {
+        var line = Array.Find(screen.Split('\n'), text => text.StartsWith(start));
+        return line == null ? null : Regex.Replace(line, @"\[\d+\] ", string.Empty);
+    }
+
     public void Quit()
     {
         m_terminal.Quit();
