@@ -86,6 +86,14 @@ public sealed class Session : IDisposable
         return col < lines [row].Length ? lines [row] [col] : ' ';
     }
 
+    // The printed cave: the rows around the diver's line.
+    public string Cave()
+    {
+        var lines = screen.Split('\n');
+        int middle = Array.FindIndex(lines, line => line.Contains('@'));
+        return string.Join("\n", lines [(middle - 7)..(middle + 8)]);
+    }
+
     // A diver saved in the known cave, and Continue pressed.
     public static Session Continue(KnownCave cave, Action<Game> diver)
     {
