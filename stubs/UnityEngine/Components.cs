@@ -27,7 +27,6 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         public float speed { get; set; } = 1f;
-        public int stateHash { get; private set; }
 
         // A stable hash (FNV-1a), so that a saved state still names the same animation.
         public static int StringToHash(string name)
@@ -40,9 +39,9 @@ namespace UnityEngine
             return (int)hash;
         }
 
+        // Nothing is animated.
         public void Play(int stateNameHash)
         {
-            stateHash = stateNameHash;
         }
     }
 
