@@ -6,13 +6,6 @@ using Xunit;
 // The rules behind the dive: gear in use, gauges, line, the body, narcosis and silt.
 public class CaveRules
 {
-    static Session Dive(KnownCave cave, string gas, params string[] gear)
-    {
-        var session = Session.Continue(cave, game => Session.Wear(game, gas, gear));
-        session.Click("Dive");
-        return session;
-    }
-
     static void Keys(Session session, string keys)
     {
         foreach (var key in keys.Split(' '))
@@ -50,7 +43,7 @@ public class CaveRules
     {
         var cave = new KnownCave();
         cave.Shaft(17, 16, 2);
-        using (var session = Dive(cave, "Compressed Air", "Standard Harness", "Basic Regulator", "Aluminum-80", "Metric SPG Console", "Metric Safety Comp."))
+        using (var session = Session.Dive(cave, "Compressed Air", "Standard Harness", "Basic Regulator", "Aluminum-80", "Metric SPG Console", "Metric Safety Comp."))
         {
             Keys(session, "W F");
             Assert.Equal("204bar 3/3m ", session.Key("Q").Split('\n') [0]);
@@ -61,7 +54,7 @@ public class CaveRules
     [Fact]
     public void GaugesSayWhenNoneAreWornOrSiltHidesThem()
     {
-        using (var session = Dive(new KnownCave(), "Compressed Air", "Basic Harness", "Basic Regulator", "Aluminum-80", "Imprial SPG"))
+        using (var session = Session.Dive(new KnownCave(), "Compressed Air", "Basic Harness", "Basic Regulator", "Aluminum-80", "Imprial SPG"))
         {
             Assert.Equal("No gauges.", session.Key("E").Split('\n') [0]);
             Keys(session, "W W W X");
@@ -74,13 +67,13 @@ public class CaveRules
     {
         var cave = new KnownCave();
         cave.things [2, 18, 16] = KnownCave.Mud;
-        using (var session = Dive(cave, "Compressed Air", JobTests.Scuba))
+        using (var session = Session.Dive(cave, "Compressed Air", JobTests.Scuba))
         {
             Keys(session, "W W");
             Assert.Contains("Feedback: 34 red", session.Key("Tab"));
             Assert.DoesNotContain('~', session.Cave());
         }
-        using (var session = Dive(cave, "Compressed Air", "Basic Harness", "Basic Regulator", "Aluminum-80", "Silt Screws"))
+        using (var session = Session.Dive(cave, "Compressed Air", "Basic Harness", "Basic Regulator", "Aluminum-80", "Silt Screws"))
         {
             Keys(session, "W W");
             Assert.DoesNotContain("Feedback", session.Key("Tab"));
@@ -93,7 +86,7 @@ public class CaveRules
     {
         var cave = new KnownCave();
         cave.things [1, 16, 18] = KnownCave.Stone;
-        using (var session = Dive(cave, "Compressed Air", JobTests.Scuba))
+        using (var session = Session.Dive(cave, "Compressed Air", JobTests.Scuba))
         {
             Keys(session, "W D W W W W");
             Assert.DoesNotContain("Feedback", session.Key("Tab"));
@@ -128,7 +121,7 @@ public class CaveRules
     {
         var cave = new KnownCave();
         cave.Shaft(17, 16, 20);
-        using (var session = Dive(cave, gas, JobTests.Scuba))
+        using (var session = Session.Dive(cave, gas, JobTests.Scuba))
         {
             Keys(session, "W " + keys);
             Assert.StartsWith("Ann" + cause + " on ", session.screen);
@@ -155,7 +148,7 @@ public class CaveRules
     {
         var cave = new KnownCave();
         cave.Shaft(17, 16, 10);
-        using (var session = Dive(cave, "Compressed Air", JobTests.Scuba))
+        using (var session = Session.Dive(cave, "Compressed Air", JobTests.Scuba))
         {
             Keys(session, "W F F F F F F F F");
             Assert.DoesNotContain("(narcosis)", session.screen);
@@ -167,7 +160,7 @@ public class CaveRules
     [Fact]
     public void SiltSpreadsFromABumpedRockAndSleepClearsIt()
     {
-        using (var session = Dive(new KnownCave(), "Compressed Air", JobTests.Scuba))
+        using (var session = Session.Dive(new KnownCave(), "Compressed Air", JobTests.Scuba))
         {
             Keys(session, "W W W");
             Assert.Equal("ckc", session.Cave().Split('\n') [6].Substring(6, 3));

@@ -104,9 +104,8 @@ public class JobTests
     [Fact]
     public void DiverSwimsFromTheLadderIsBlockedByRockAndLeavesByTheLadder()
     {
-        using (var session = Session.Continue(new KnownCave(), game => Session.Wear(game, "Compressed Air", Scuba)))
+        using (var session = Session.Dive(new KnownCave(), "Compressed Air", Scuba))
         {
-            session.Click("Dive");
             Assert.Equal(new[] { 16, 16, 1 }, Cell(session.game));
             Assert.Equal('8', session.Cell(1, 0));
             session.Key("W");
@@ -131,9 +130,8 @@ public class JobTests
     [Fact]
     public void LineIsAnchoredFoundAndCut()
     {
-        using (var session = Session.Continue(new KnownCave(), game => Session.Wear(game, "Compressed Air", "Basic Harness", "Basic Regulator", "Aluminum-80", "Rogue Knife")))
+        using (var session = Session.Dive(new KnownCave(), "Compressed Air", "Basic Harness", "Basic Regulator", "Aluminum-80", "Rogue Knife"))
         {
-            session.Click("Dive");
             session.Key("W");
             session.Key("W");
             session.Key("Tab");
@@ -150,9 +148,8 @@ public class JobTests
     {
         var cave = new KnownCave();
         cave.relics [2, 17, 16] = 8;
-        using (var session = Session.Continue(cave, game => Session.Wear(game, "Compressed Air", Scuba)))
+        using (var session = Session.Dive(cave, "Compressed Air", Scuba))
         {
-            session.Click("Dive");
             Assert.Equal('m', session.Cell(1, 0));
             session.Key("W");
             session.Key("Space");
@@ -165,10 +162,9 @@ public class JobTests
     [Fact]
     public void GaugesShowWhatTheWornAccessoriesRead()
     {
-        using (var session = Session.Continue(new KnownCave(), game => Session.Wear(game, "Compressed Air", "Standard Harness", "Basic Regulator", "Aluminum-80",
-            "Imprial SPG", "Compass", "Imperial Bottom Timer", "Imperial Safety Comp.")))
+        using (var session = Session.Dive(new KnownCave(), "Compressed Air", "Standard Harness", "Basic Regulator", "Aluminum-80",
+            "Imprial SPG", "Compass", "Imperial Bottom Timer", "Imperial Safety Comp."))
         {
-            session.Click("Dive");
             Assert.Contains("3015psi  | North \n", session.Key("Q"));
             Assert.Contains("0/0ft ≤0ft OK  | 0/0ft 00:01 \n", session.Key("E"));
         }
@@ -205,9 +201,8 @@ public class JobTests
     [Fact]
     public void BreathDrawsGasFromTheTankAndTheLightDrains()
     {
-        using (var session = Session.Continue(new KnownCave(), game => Session.Wear(game, "Compressed Air", "Basic Harness", "Basic Regulator", "Aluminum-80", "Beacon")))
+        using (var session = Session.Dive(new KnownCave(), "Compressed Air", "Basic Harness", "Basic Regulator", "Aluminum-80", "Beacon"))
         {
-            session.Click("Dive");
             session.Key("X");
             var tank = session.game.inventory [session.game.tankIndexes [0]];
             Assert.Equal(80f - 0.7f, tank.gasVolume, 3);
@@ -234,9 +229,8 @@ public class JobTests
     [Fact]
     public void QuittingInTheCaveContinuesTheDive()
     {
-        using (var session = Session.Continue(new KnownCave(), game => Session.Wear(game, "Compressed Air", Scuba)))
+        using (var session = Session.Dive(new KnownCave(), "Compressed Air", Scuba))
         {
-            session.Click("Dive");
             session.Key("W");
             session.Quit();
             session.Start();

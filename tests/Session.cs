@@ -108,6 +108,14 @@ public sealed class Session : IDisposable
         return session;
     }
 
+    // A diver saved in the known cave wearing the gear, who continues and dives.
+    public static Session Dive(KnownCave cave, string gas, params string[] gear)
+    {
+        var session = Continue(cave, game => Wear(game, gas, gear));
+        session.Click("Dive");
+        return session;
+    }
+
     // Buys and wears the named items, tanks filled with the gas.
     public static void Wear(Game game, string gas, params string[] names)
     {
