@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using PcgRandom;
 using UnityEngine;
 using Xunit;
@@ -125,6 +126,30 @@ public class CaveRules
         {
             Keys(session, "W " + keys);
             Assert.StartsWith("Ann" + cause + " on ", session.screen);
+        }
+    }
+
+    [Fact]
+    public void NewGameAfterADeathHoldsOnlyTheNewCavesRelics()
+    {
+        using (var session = new Session())
+        {
+            session.NewDiver("Ann");
+            session.Click("Dive");
+            Keys(session, "X X X X");
+            session.Click("Restart");
+            session.NewDiver("Bea");
+            using (var data = new BinaryReader(File.OpenRead(Path.Combine(session.folder, "cavedata.dat"))))
+            {
+                // Past the breath stream's state and the cave's flags.
+                data.BaseStream.Seek(16 + 32 * 32 * 32 * 4, SeekOrigin.Begin);
+                int relics = 0;
+                for (int cell = 0; cell < 32 * 32 * 32; cell += 1)
+                {
+                    relics += data.ReadInt32() != 0 ? 1 : 0;
+                }
+                Assert.Equal(data.ReadInt32(), relics);
+            }
         }
     }
 

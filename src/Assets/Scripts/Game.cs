@@ -629,6 +629,7 @@ public class Game : MonoBehaviour
         for (col = 0; col < Dimension; ++col)
         {
           m_cave[floor, row, col] = (int)ThingId.Stone;
+          m_relics[floor, row, col] = 0;
         }
       }
     }
