@@ -183,6 +183,27 @@ public class CaveRules
     }
 
     [Fact]
+    public void TrimixKeepsTheDiverClearWhereAirNarcotises()
+    {
+        var cave = new KnownCave();
+        cave.Shaft(17, 16, 12);
+        var session = Session.Continue(cave, game =>
+        {
+            Session.Wear(game, "Trimix 10/70/20", "Aluminum-80");
+            int trimix = game.tankIndexes [0];
+            Session.Wear(game, "Compressed Air", "Professional Harness", "Professional Regulator", "Aluminum-80");
+            game.tankIndexes [1] = trimix;
+        });
+        using (session)
+        {
+            session.Click("Dive");
+            // Down on air to where trimix's 10% oxygen is enough, then on it to where air narcotises.
+            Keys(session, "W F F F F T F F F F F");
+            Assert.DoesNotContain("(narcosis)", session.Key("F"));
+        }
+    }
+
+    [Fact]
     public void SiltSpreadsFromABumpedRockAndSleepClearsIt()
     {
         using (var session = Session.Dive(new KnownCave(), "Compressed Air", JobTests.Scuba))

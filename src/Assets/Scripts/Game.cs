@@ -512,7 +512,7 @@ public class Game : MonoBehaviour
       new Item(ItemId.All, 0, "Nothing", string.Empty, 0, 0),
       Item.NewGas(1, "Compressed Air", "Almost 21% oxygen, 78% nitrogen. Good to 190'/58m, high chance of nitrogen narcosis.", 5, 0.21f, 0.78f, 0.00f),
       Item.NewGas(2, "Nitrox68/32", "32% oxygen, 68% nitrogen. Safe to 100'/30m, less chance of narcosis.", 20, 0.32f, 0.68f, 0.00f),
-      Item.NewGas(3, "Trimix 10/70/20", "10% oxygen, 70% helium, 20% nitrogen. Safe below 20'/6m with minimal narcosis.", 50, 0.10f, 0.70f, 0.20f),
+      Item.NewGas(3, "Trimix 10/70/20", "10% oxygen, 70% helium, 20% nitrogen. Safe below 20'/6m with minimal narcosis.", 50, 0.10f, 0.20f, 0.70f),
     };
     // build inventory items
     inventory = new Item[MaxInventoryItems];
