@@ -393,30 +393,30 @@ public class Game : MonoBehaviour
     // map keys to actions
     m_keyMaps = new KeyMap[]
     {
-      new KeyMap(ActionId.Forward, KeyCode.W, 0),
-      new KeyMap(ActionId.Backward, KeyCode.S, 0),
-      new KeyMap(ActionId.YawLeft, KeyCode.A, 0),
-      new KeyMap(ActionId.YawRight, KeyCode.D, 0),
-      new KeyMap(ActionId.Ascend, KeyCode.R, 0),
-      new KeyMap(ActionId.Descend, KeyCode.F, 0),
-      new KeyMap(ActionId.PitchDown, KeyCode.W, 1),
-      new KeyMap(ActionId.PitchUp, KeyCode.S, 1),
-      new KeyMap(ActionId.RollLeft, KeyCode.A, 1),
-      new KeyMap(ActionId.RollRight, KeyCode.D, 1),
-      new KeyMap(ActionId.LeftGauges, KeyCode.Q, 0),
-      new KeyMap(ActionId.RightGauges, KeyCode.E, 0),
-      new KeyMap(ActionId.AttachLine, KeyCode.Tab, 0),
-      new KeyMap(ActionId.CutLine, KeyCode.Tab, 1),
-      new KeyMap(ActionId.TakeRelic, KeyCode.Space, 0),
-      new KeyMap(ActionId.TakeRelic, KeyCode.Backspace, 0),
-      new KeyMap(ActionId.SearchLine, KeyCode.Space, 1),
-      new KeyMap(ActionId.SearchLine, KeyCode.Backspace, 1),
-      new KeyMap(ActionId.NextLight, KeyCode.G, 0),
-      new KeyMap(ActionId.PrevLight, KeyCode.G, 1),
-      new KeyMap(ActionId.NextTank, KeyCode.T, 0),
-      new KeyMap(ActionId.PrevTank, KeyCode.T, 1),
-      new KeyMap(ActionId.ToggleBreath, KeyCode.Alpha1, 0),
-      new KeyMap(ActionId.Hover, KeyCode.X, 0),
+      new KeyMap(ActionId.Forward, KeyCode.W, KeyMap.None),
+      new KeyMap(ActionId.Backward, KeyCode.S, KeyMap.None),
+      new KeyMap(ActionId.YawLeft, KeyCode.A, KeyMap.None),
+      new KeyMap(ActionId.YawRight, KeyCode.D, KeyMap.None),
+      new KeyMap(ActionId.Ascend, KeyCode.R, KeyMap.None),
+      new KeyMap(ActionId.Descend, KeyCode.F, KeyMap.None),
+      new KeyMap(ActionId.PitchDown, KeyCode.W, KeyMap.Shift),
+      new KeyMap(ActionId.PitchUp, KeyCode.S, KeyMap.Shift),
+      new KeyMap(ActionId.RollLeft, KeyCode.A, KeyMap.Shift),
+      new KeyMap(ActionId.RollRight, KeyCode.D, KeyMap.Shift),
+      new KeyMap(ActionId.LeftGauges, KeyCode.Q, KeyMap.None),
+      new KeyMap(ActionId.RightGauges, KeyCode.E, KeyMap.None),
+      new KeyMap(ActionId.AttachLine, KeyCode.Tab, KeyMap.None),
+      new KeyMap(ActionId.CutLine, KeyCode.Tab, KeyMap.Shift),
+      new KeyMap(ActionId.TakeRelic, KeyCode.Space, KeyMap.None),
+      new KeyMap(ActionId.TakeRelic, KeyCode.Backspace, KeyMap.None),
+      new KeyMap(ActionId.SearchLine, KeyCode.Space, KeyMap.Shift),
+      new KeyMap(ActionId.SearchLine, KeyCode.Backspace, KeyMap.Shift),
+      new KeyMap(ActionId.NextLight, KeyCode.G, KeyMap.None),
+      new KeyMap(ActionId.PrevLight, KeyCode.G, KeyMap.Shift),
+      new KeyMap(ActionId.NextTank, KeyCode.T, KeyMap.None),
+      new KeyMap(ActionId.PrevTank, KeyCode.T, KeyMap.Shift),
+      new KeyMap(ActionId.ToggleBreath, KeyCode.Alpha1, KeyMap.None),
+      new KeyMap(ActionId.Hover, KeyCode.X, KeyMap.None),
     };
     support.Initialize();
     support.UpdateCommands(m_keyMaps);
@@ -1084,15 +1084,15 @@ public class Game : MonoBehaviour
     m_thisActions = ActionId.None;
     if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
     {
-      mask |= 1;
+      mask |= KeyMap.Shift;
     }
     if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl))
     {
-      mask |= 2;
+      mask |= KeyMap.Control;
     }
     if (Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt))
     {
-      mask |= 4;
+      mask |= KeyMap.Meta;
     }
     for (int i = 0; i < m_keyMaps.Length; ++i)
     {

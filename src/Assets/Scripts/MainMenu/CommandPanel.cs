@@ -53,16 +53,16 @@ public class CommandPanel : MonoBehaviour
 
         input.text = map.code.ToString();
 
-        if ((map.mask & 8) == 8)
+        if ((map.mask & KeyMap.Modifier) == KeyMap.Modifier)
             input.text = "Modifier + " + input.text;
 
-        if ((map.mask & 4) == 4)
+        if ((map.mask & KeyMap.Meta) == KeyMap.Meta)
             input.text = "Alt/Option + " + input.text;
 
-        if ((map.mask & 1) == 1)
+        if ((map.mask & KeyMap.Shift) == KeyMap.Shift)
             input.text = "Shift + " + input.text;
 
-        if ((map.mask & 2) == 2)
+        if ((map.mask & KeyMap.Control) == KeyMap.Control)
             input.text = "Control + " + input.text;
     }
 }
