@@ -34,8 +34,8 @@ public class Gear : MonoBehaviour
 
 	public void CreatePanels()
 	{
-		m_typeCounts = new int [6];
-		m_itemPanels = new ItemPanel [128];
+		m_typeCounts = new int [(int)ItemId.Length];
+		m_itemPanels = new ItemPanel [Game.MaxInventoryItems];
 		m_gasPanels = new ItemPanel [game.gasses.Length - 1];
 
 		for (int pIdx = 0; pIdx < m_itemPanels.Length; pIdx += 1) {
@@ -125,7 +125,7 @@ public class Gear : MonoBehaviour
 				tankButtons [tIdx].gameObject.SetActive (true);
 				tankButtons [tIdx].interactable = true;
 			}
-			for (int tIdx = numTanks; tIdx < 8; tIdx += 1) {
+			for (int tIdx = numTanks; tIdx < Game.MaxAccessories; tIdx += 1) {
 				tankLabels [tIdx].enabled = false;
 				psiLabels [tIdx].enabled = false;
 				tankButtons [tIdx].gameObject.SetActive (false);
@@ -141,7 +141,7 @@ public class Gear : MonoBehaviour
 				dRingButtons [dIdx].gameObject.SetActive (true);
 				dRingButtons [0].interactable = true;
 			}
-			for (int dIdx = numDRings; dIdx < 8; dIdx += 1) {
+			for (int dIdx = numDRings; dIdx < Game.MaxAccessories; dIdx += 1) {
 				dRingLabels [dIdx].enabled = false;
 				dRingButtons [dIdx].gameObject.SetActive (false);
 			}
@@ -156,7 +156,7 @@ public class Gear : MonoBehaviour
 			dRingLabels [0].text = "No harness"; 
 			dRingButtons [0].interactable = false;
 			dRingButtons [0].gameObject.SetActive (true);
-			for (int tIdx = 1; tIdx < 8; tIdx += 1) {
+			for (int tIdx = 1; tIdx < Game.MaxAccessories; tIdx += 1) {
 				tankLabels [tIdx].enabled = false;
 				psiLabels [tIdx].enabled = false;
 				tankButtons [tIdx].gameObject.SetActive (false);
@@ -256,7 +256,7 @@ public class Gear : MonoBehaviour
 			panel.buyButton.onClick.AddListener ( () => { Select (type, item.inventoryIndex, targetIndex); ShowGear ();});
 			panel.sellButton.onClick.RemoveAllListeners();
 			panel.sellButton.onClick.AddListener ( () => { Sell (panel); });
-			panel.sellLabel.text = string.Format("Sell for ${0}", Mathf.RoundToInt (game.inventory [item.inventoryIndex].price * 0.33f));
+			panel.sellLabel.text = string.Format("Sell for ${0}", Mathf.RoundToInt (game.inventory [item.inventoryIndex].price * Game.SellPercent));
 			panel.gameObject.SetActive (true);
 		}
 
@@ -320,7 +320,7 @@ public class Gear : MonoBehaviour
 		} else if (m_lastItemIndex == game.numInventory - 1) {
 			m_lastItemIndex = panel.itemIndex; // RemoveInventory() backfills with the last item
 		}
-		game.playerCash += Mathf.RoundToInt (game.inventory [panel.itemIndex].price * 0.33f);
+		game.playerCash += Mathf.RoundToInt (game.inventory [panel.itemIndex].price * Game.SellPercent);
 		game.RemoveInventory (panel.itemIndex);
 
 		PopulatePanels (m_lastType, m_lastItemIndex, m_lastTargetIndex);

@@ -71,7 +71,7 @@ public class Shopping : MonoBehaviour
 		// Sell status
 		if (panel.ownedCount > 0) {
 			panel.sellLabel.text = string.Format("Sell 1 (of {0}) for ${1}", panel.ownedCount, Mathf.RoundToInt 
-				(game.items [panel.itemIndex].price * 0.33f));
+				(game.items [panel.itemIndex].price * Game.SellPercent));
 			panel.sellButton.interactable = true;
 		} else {
 			panel.sellLabel.text = "Not owned.";
@@ -105,7 +105,7 @@ public class Shopping : MonoBehaviour
 
 	void Sell(ItemPanel panel)
 	{
-		game.playerCash += Mathf.RoundToInt (game.items [panel.itemIndex].price * 0.33f);
+		game.playerCash += Mathf.RoundToInt (game.items [panel.itemIndex].price * Game.SellPercent);
 		game.RemoveItem (panel.itemIndex);
 		panel.ownedCount -= 1;
 		UpdateCash ();

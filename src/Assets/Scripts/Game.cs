@@ -521,8 +521,8 @@ public class Game : MonoBehaviour
     {
       inventory[i] = new Item();
     }
-    tankIndexes = new int[8];
-    dRingIndexes = new int[8];
+    tankIndexes = new int[MaxAccessories];
+    dRingIndexes = new int[MaxAccessories];
     // build things mapper
     m_things = new Thing[]
     {
@@ -612,11 +612,11 @@ public class Game : MonoBehaviour
     playerPendingCash = 0;
     playerRelicsRecovered = 0;
     playerPendingRelicsRecovered = 0;
-    for (int i = 0; i < 8; ++i)
+    for (int i = 0; i < MaxAccessories; ++i)
     {
       tankIndexes[i] = 0;
     }
-    for (int i = 0; i < 8; ++i)
+    for (int i = 0; i < MaxAccessories; ++i)
     {
       dRingIndexes[i] = 0;
     }
@@ -658,7 +658,7 @@ public class Game : MonoBehaviour
     // carve water passages through the stone with a random walk
     while (levelCount > 0)
     {
-      int dir = m_levelPcg.Range32(0, 6);
+      int dir = m_levelPcg.Range32(0, Direction.Length);
       int dFloor = Direction.AdjacentFloor[dir];
       int dRow = Direction.AdjacentRow[dir];
       int dCol = Direction.AdjacentCol[dir];
@@ -710,7 +710,7 @@ public class Game : MonoBehaviour
       if (thingId == (int)ThingId.Stone)
       {
         m_caveFlags[point.floor, point.row, point.col] |= CaveFlags.IsConnected;
-        for (int dir = 0; dir < 6; ++dir)
+        for (int dir = 0; dir < Direction.Length; ++dir)
         {
           int nFloor = Mathf.Clamp(point.floor + Direction.AdjacentFloor[dir], 0, Dimension - 1);
           int nRow = Mathf.Clamp(point.row + Direction.AdjacentRow[dir], 0, Dimension - 1);
@@ -763,7 +763,7 @@ public class Game : MonoBehaviour
       }
       else
       {
-        m_relics[floor, row, col] = m_levelPcg.Range32(8, 13);
+        m_relics[floor, row, col] = m_levelPcg.Range32((int)ThingId.Bone, (int)ThingId.Length);
       }
     }
     // turn some stone under water into mud, more often deeper down
@@ -1897,7 +1897,7 @@ public class Game : MonoBehaviour
   /// <returns>true when in bounds and not occupied</returns>
   private bool CanEnter(Vector3 p)
   {
-    if (p.z < 0 || p.z >= 32 || p.y < 0 || p.y >= 32 || p.x < 0 || p.x >= 32)
+    if (p.z < 0 || p.z >= Dimension || p.y < 0 || p.y >= Dimension || p.x < 0 || p.x >= Dimension)
     {
       // outside the cave
       return false;
@@ -2392,14 +2392,14 @@ public class Game : MonoBehaviour
     {
       regulatorIndex = 0;
     }
-    for (int i = 0; i < 8; ++i)
+    for (int i = 0; i < MaxAccessories; ++i)
     {
       if (tankIndexes[i] == deletedIdx)
       {
         tankIndexes[i] = 0;
       }
     }
-    for (int i = 0; i < 8; ++i)
+    for (int i = 0; i < MaxAccessories; ++i)
     {
       if (dRingIndexes[i] == deletedIdx)
       {
@@ -2764,11 +2764,11 @@ public class Game : MonoBehaviour
       player.Write(regulatorIndex);
       player.Write(selectedLight);
       player.Write(selectedTank);
-      for (int i = 0; i < 8; ++i)
+      for (int i = 0; i < MaxAccessories; ++i)
       {
         player.Write(tankIndexes[i]);
       }
-      for (int i = 0; i < 8; ++i)
+      for (int i = 0; i < MaxAccessories; ++i)
       {
         player.Write(dRingIndexes[i]);
       }
@@ -2840,11 +2840,11 @@ public class Game : MonoBehaviour
       regulatorIndex = player.ReadInt32();
       selectedLight = player.ReadInt32();
       selectedTank = player.ReadInt32();
-      for (int i = 0; i < 8; ++i)
+      for (int i = 0; i < MaxAccessories; ++i)
       {
         tankIndexes[i] = player.ReadInt32();
       }
-      for (int i = 0; i < 8; ++i)
+      for (int i = 0; i < MaxAccessories; ++i)
       {
         dRingIndexes[i] = player.ReadInt32();
       }

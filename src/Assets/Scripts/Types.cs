@@ -10,8 +10,8 @@ public struct int3 {
 		this.col = col;
 	}
 	public static int Hash(int floor, int row, int col) {
-		return (floor * 32 * 32 +
-			row * 32 + col);
+		return (floor * Game.Dimension * Game.Dimension +
+			row * Game.Dimension + col);
 	}
 	public int hash { get { return Hash (floor, row, col); } }
 	public void Zero() { floor = row = col = 0; }
