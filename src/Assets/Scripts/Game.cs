@@ -815,13 +815,13 @@ public class Game : MonoBehaviour
     // start the dive at the ladder with a breath of air
     isBreathHeld = false;
     FillLungsWithGas(LungCapacityCf, 1);
-    lastLinePoint.x = (float)m_ladderPosition.col;
-    lastLinePoint.y = (float)m_ladderPosition.row;
-    lastLinePoint.z = (float)m_ladderPosition.floor;
+    lastLinePoint.x = m_ladderPosition.col;
+    lastLinePoint.y = m_ladderPosition.row;
+    lastLinePoint.z = m_ladderPosition.floor;
     Vector3 p = pTrans.position;
-    p.x = (float)m_ladderPosition.col;
-    p.y = (float)m_ladderPosition.row;
-    p.z = (float)m_ladderPosition.floor;
+    p.x = m_ladderPosition.col;
+    p.y = m_ladderPosition.row;
+    p.z = m_ladderPosition.floor;
     pTrans.position = p;
     pTrans.rotation = Quaternion.identity;
   }
@@ -892,9 +892,9 @@ public class Game : MonoBehaviour
   /// <returns>modified vector</returns>
   private Vector3 Bound(Vector3 p)
   {
-    p.x = (float)((Mathf.RoundToInt(p.x) + Dimension) % Dimension);
-    p.y = (float)((Mathf.RoundToInt(p.y) + Dimension) % Dimension);
-    p.z = (float)((Mathf.RoundToInt(p.z) + Dimension) % Dimension);
+    p.x = (Mathf.RoundToInt(p.x) + Dimension) % Dimension;
+    p.y = (Mathf.RoundToInt(p.y) + Dimension) % Dimension;
+    p.z = (Mathf.RoundToInt(p.z) + Dimension) % Dimension;
     return p;
   }
 
@@ -924,7 +924,7 @@ public class Game : MonoBehaviour
     {
       for (int col = 0; col < Dimension; ++col)
       {
-        Vector3 p = origin + (float)row * up + (float)col * right;
+        Vector3 p = origin + row * up + col * right;
         p = Bound(p);
         SpriteRenderer sr = m_currentFloorRenderers[(int)p.z, (int)p.y, (int)p.x];
         sr.enabled = false;
@@ -945,7 +945,7 @@ public class Game : MonoBehaviour
     {
       for (int col = 0; col < Dimension; ++col)
       {
-        Vector3 p = origin + (float)row * up + (float)col * right;
+        Vector3 p = origin + row * up + col * right;
         p = Bound(p);
         SpriteRenderer sr = m_currentFloorRenderers[(int)p.z, (int)p.y, (int)p.x];
         sr.transform.rotation = orientation;
@@ -977,7 +977,7 @@ public class Game : MonoBehaviour
     {
       for (int col = 0; col < Dimension; ++col)
       {
-        Vector3 p = origin + (float)row * up + (float)col * right;
+        Vector3 p = origin + row * up + col * right;
         p = Bound(p);
         int floor = (int)p.z;
         int r = (int)p.y;
@@ -1066,7 +1066,7 @@ public class Game : MonoBehaviour
     {
       for (int col = -1; col <= 1; ++col)
       {
-        Vector3 p = origin + (float)row * up + (float)col * right;
+        Vector3 p = origin + row * up + col * right;
         p = Bound(p);
         kernel[m_cave[(int)p.z, (int)p.y, (int)p.x]]++;
       }
@@ -1242,9 +1242,9 @@ public class Game : MonoBehaviour
       {
         int clipIdx = m_breathPcg.Range32(0, m_nextBreath.Length);
         AudioClip clip = m_nextBreath[clipIdx];
-        m_breathTimeLeft = Mathf.Max(clip.length, (float)m_breathPcg.Range32(3000, 6000) / 1000.0f);
+        m_breathTimeLeft = Mathf.Max(clip.length, m_breathPcg.Range32(3000, 6000) / 1000.0f);
         breathAudio.clip = clip;
-        breathAudio.pitch = 0.9f + (float)m_breathPcg.Range32(0, 200) / 1000.0f;
+        breathAudio.pitch = 0.9f + m_breathPcg.Range32(0, 200) / 1000.0f;
         breathAudio.Play();
         m_nextBreath = (m_nextBreath == inhalations) ? exhalations : inhalations;
       }
@@ -1560,7 +1560,7 @@ public class Game : MonoBehaviour
         {
           if ((item.flags & (ItemFlags.IsMetric | ItemFlags.ShowsTankPressures)) == (ItemFlags.IsMetric | ItemFlags.ShowsTankPressures))
           {
-            sb.AppendFormat("{0}bar\n", Mathf.RoundToInt((float)psi / 14.5038f));
+            sb.AppendFormat("{0}bar\n", Mathf.RoundToInt(psi / 14.5038f));
           }
           else if ((item.flags & ItemFlags.ShowsTankPressures) == ItemFlags.ShowsTankPressures)
           {
@@ -1568,7 +1568,7 @@ public class Game : MonoBehaviour
           }
           if ((item.flags & (ItemFlags.IsMetric | ItemFlags.ShowsDepth)) == (ItemFlags.IsMetric | ItemFlags.ShowsDepth))
           {
-            sb.AppendFormat("{0}/{1}m\n", Mathf.RoundToInt((float)depth / 3.0f), Mathf.RoundToInt((float)maxDepth / 3.0f));
+            sb.AppendFormat("{0}/{1}m\n", Mathf.RoundToInt(depth / 3.0f), Mathf.RoundToInt(maxDepth / 3.0f));
           }
           else if ((item.flags & ItemFlags.ShowsDepth) == ItemFlags.ShowsDepth)
           {

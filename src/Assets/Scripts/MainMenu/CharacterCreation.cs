@@ -18,14 +18,14 @@ public class CharacterCreation : MonoBehaviour
 
     void Awake()
     {
-        m_pcg = new Pcg((ulong)System.DateTime.Now.Ticks, (ulong)(int)System.DateTime.Now.DayOfWeek);
+        m_pcg = new Pcg((ulong)System.DateTime.Now.Ticks, (ulong)System.DateTime.Now.DayOfWeek);
     }
 
     void OnEnable()
     {
         nameField.text = string.Empty;
         startButton.interactable = false;
-        genderSlider.value = (float)m_pcg.Range32(0, 100) / 100f;
+        genderSlider.value = m_pcg.Range32(0, 100) / 100f;
 
         menuBase.SetActive(true);
     }
