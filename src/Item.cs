@@ -102,11 +102,11 @@ public class Item
         int    price, 
         int    reliability,
         int    maxNumTanks,
-        int    maxNumItems)
+        int    maxNumDRings)
     {
         return new Item (ItemId.Harness, itemIndex, name, description, price, reliability) {
             maxNumTanks = maxNumTanks,
-            maxNumDRings = maxNumItems
+            maxNumDRings = maxNumDRings
         };
     }
 

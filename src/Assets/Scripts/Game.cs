@@ -348,7 +348,7 @@ public class Game : MonoBehaviour
   /// <summary>
   /// Pcg for general game stuff.
   /// </summary>
-  private Pcg m_breathPcg;
+  private Pcg m_gamePcg;
   /// <summary>
   /// State of each point in the cave.
   /// </summary>
@@ -595,7 +595,7 @@ public class Game : MonoBehaviour
     m_pointsToTestFront = 0;
     m_pointsToTestBack = 0;
     m_touchedPoints = new System.Collections.BitArray(Dimension * Dimension * Dimension);
-    m_breathPcg = new Pcg((System.UInt64)(System.DateTime.Now.Ticks * Time.timeSinceLevelLoad), (System.UInt64)System.DateTime.Now.Minute);
+    m_gamePcg = new Pcg((System.UInt64)(System.DateTime.Now.Ticks * Time.timeSinceLevelLoad), (System.UInt64)System.DateTime.Now.Minute);
   }
 
   /// <summary>
@@ -1240,11 +1240,11 @@ public class Game : MonoBehaviour
       m_breathTimeLeft -= Time.deltaTime;
       if (m_breathTimeLeft <= 0.0f)
       {
-        int clipIdx = m_breathPcg.Range32(0, m_nextBreath.Length);
+        int clipIdx = m_gamePcg.Range32(0, m_nextBreath.Length);
         AudioClip clip = m_nextBreath[clipIdx];
-        m_breathTimeLeft = Mathf.Max(clip.length, m_breathPcg.Range32(3000, 6000) / 1000.0f);
+        m_breathTimeLeft = Mathf.Max(clip.length, m_gamePcg.Range32(3000, 6000) / 1000.0f);
         breathAudio.clip = clip;
-        breathAudio.pitch = 0.9f + m_breathPcg.Range32(0, 200) / 1000.0f;
+        breathAudio.pitch = 0.9f + m_gamePcg.Range32(0, 200) / 1000.0f;
         breathAudio.Play();
         m_nextBreath = (m_nextBreath == inhalations) ? exhalations : inhalations;
       }
@@ -1323,7 +1323,7 @@ public class Game : MonoBehaviour
     Vector3 origin = pTrans.position;
     Vector3 target = pTrans.position + pTrans.rotation * Vector3.forward;
     yield return StartCoroutine(MoveDown(origin, target));
-    if (m_breathPcg.Range32(0, 100) < 25)
+    if (m_gamePcg.Range32(0, 100) < 25)
     {
       OnBlocked(target);
     }
@@ -1346,7 +1346,7 @@ public class Game : MonoBehaviour
     if (hasKnife && isDestTied)
     {
       m_caveFlags[floor, row, col] &= ~CaveFlags.HasLine;
-      if (m_breathPcg.Range32(0, 100) >= inventory[knifeIndex].reliability)
+      if (m_gamePcg.Range32(0, 100) >= inventory[knifeIndex].reliability)
       {
         // knife has seen better days
         RemoveInventory(knifeIndex);
@@ -1626,7 +1626,7 @@ public class Game : MonoBehaviour
     Vector3 origin = pTrans.position;
     Vector3 target = pTrans.position + pTrans.rotation * direction;
     yield return StartCoroutine(MoveDown(origin, target));
-    if (m_breathPcg.Range32(0, 100) < 10)
+    if (m_gamePcg.Range32(0, 100) < 10)
     {
       OnBlocked(target);
     }
@@ -1666,7 +1666,7 @@ public class Game : MonoBehaviour
     Vector3 origin = pTrans.position;
     Vector3 target = pTrans.position + pTrans.rotation * direction;
     yield return StartCoroutine(MoveDown(origin, target));
-    if (m_breathPcg.Range32(0, 100) < 10)
+    if (m_gamePcg.Range32(0, 100) < 10)
     {
       OnBlocked(target);
     }
@@ -1698,7 +1698,7 @@ public class Game : MonoBehaviour
     Vector3 pos = pTrans.position;
     Vector3 target = pTrans.position + pTrans.rotation * direction;
     yield return StartCoroutine(MoveDown(pos, target));
-    if (m_breathPcg.Range32(0, 100) < 25)
+    if (m_gamePcg.Range32(0, 100) < 25)
     {
       OnBlocked(target);
     }
@@ -1986,7 +1986,7 @@ public class Game : MonoBehaviour
       // refill lungs from tank
       Item tank = inventory[selectedTank];
       Item reg = inventory[regulatorIndex];
-      if (regulatorIndex > 0 && m_breathPcg.Range32(0, 1000) >= reg.reliability)
+      if (regulatorIndex > 0 && m_gamePcg.Range32(0, 1000) >= reg.reliability)
       {
         regulatorIndex = 0;
         reg.flags &= ~ItemFlags.IsEquipped;
@@ -2009,16 +2009,16 @@ public class Game : MonoBehaviour
         tank.gasVolume = Mathf.Clamp(tank.gasVolume - volumeConsumed, 0.0f, tank.maxGasVolume);
         UpdateTissues(bar, tank.nitrogen, tank.helium, 1.0f);
         FillLungsWithGas(bar * Game.LungCapacityCf, tank.oxygen, tank.nitrogen, tank.helium );
-        if (m_breathPcg.Range32(0, 100) < inventory[regulatorIndex].bubbleChance)
+        if (m_gamePcg.Range32(0, 100) < inventory[regulatorIndex].bubbleChance)
         {
           // rising bubbles stir up silt on the first silty cube above
           Vector3 dPos = pTrans.position;
-          for (int r = Mathf.RoundToInt(dPos.z) - 1; r >= 0; --r)
+          for (int aboveFloor = Mathf.RoundToInt(dPos.z) - 1; aboveFloor >= 0; --aboveFloor)
           {
-            int thingType = m_cave[r, Mathf.RoundToInt(dPos.y), Mathf.RoundToInt(dPos.x)];
+            int thingType = m_cave[aboveFloor, Mathf.RoundToInt(dPos.y), Mathf.RoundToInt(dPos.x)];
             if ((m_things[thingType].flags & ThingFlags.CausesSilt) == ThingFlags.CausesSilt)
             {
-              m_caveFlags[r, Mathf.RoundToInt(dPos.y), Mathf.RoundToInt(dPos.x)] |= CaveFlags.WillSilt;
+              m_caveFlags[aboveFloor, Mathf.RoundToInt(dPos.y), Mathf.RoundToInt(dPos.x)] |= CaveFlags.WillSilt;
               break;
             }
           }
@@ -2029,8 +2029,8 @@ public class Game : MonoBehaviour
       else
       {
         // exhale without being able to refill the lungs
-        float oVolumeConsumed = rvm * BubbleScale * bar;
-        lungTotalVolume -= oVolumeConsumed;
+        float volumeExhaled = rvm * BubbleScale * bar;
+        lungTotalVolume -= volumeExhaled;
         lungOxygenVolume = lungTotalVolume * lungOxygenPercentage;
         lungNitrogenVolume = lungTotalVolume * lungNitrogenPercentage;
         lungHeliumVolume = lungTotalVolume * lungHeliumPercentage;
@@ -2654,8 +2654,8 @@ public class Game : MonoBehaviour
     string cavedataPath = Application.persistentDataPath + "/cavedata.dat";
     using (BinaryWriter cave = new BinaryWriter(File.Open(cavedataPath, FileMode.Create)))
     {
-      cave.Write(m_breathPcg.state);
-      cave.Write(m_breathPcg.inc);
+      cave.Write(m_gamePcg.state);
+      cave.Write(m_gamePcg.inc);
       for (int floor = 0; floor < Dimension; ++floor)
       {
         for (int row = 0; row < Dimension; ++row)
@@ -2688,8 +2688,8 @@ public class Game : MonoBehaviour
     string cavedataPath = Application.persistentDataPath + "/cavedata.dat";
     using (BinaryReader cave = new BinaryReader(File.Open(cavedataPath, FileMode.Open)))
     {
-      m_breathPcg.state = cave.ReadUInt64();
-      m_breathPcg.inc = cave.ReadUInt64();
+      m_gamePcg.state = cave.ReadUInt64();
+      m_gamePcg.inc = cave.ReadUInt64();
       for (int floor = 0; floor < Dimension; ++floor)
       {
         for (int row = 0; row < Dimension; ++row)
