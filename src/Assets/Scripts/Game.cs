@@ -254,7 +254,7 @@ public class Game : MonoBehaviour
   /// </summary>
   public GameObject linePrefab;
   /// <summary>
-  /// Product view sprites.
+  /// Sprites in use, normal or narcosis.
   /// </summary>
   public Sprite[] thingSprites;
   /// <summary>
@@ -270,7 +270,7 @@ public class Game : MonoBehaviour
   /// </summary>
   private Transform m_currentFloor;
   /// <summary>
-  /// Spirte renderers of floor.
+  /// Sprite renderers of floor.
   /// </summary>
   private SpriteRenderer[,,] m_currentFloorRenderers;
   /// <summary>
@@ -326,7 +326,7 @@ public class Game : MonoBehaviour
   /// </summary>
   private ActionId m_thisActions;
   /// <summary>
-  /// Memoryless tissue compartment computation!
+  /// Half-time and a and b coefficients of each tissue compartment, nitrogen then helium.
   /// </summary>
   private TissueCompartment[,] m_tissueTable;
   /// <summary>
@@ -836,7 +836,7 @@ public class Game : MonoBehaviour
   }
 
   /// <summary>
-  /// Unity calls this to reanitialize things.
+  /// Unity calls this to reinitialize things.
   /// </summary>
   public void OnEnable()
   {
